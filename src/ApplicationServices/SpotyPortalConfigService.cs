@@ -5,9 +5,9 @@ namespace SpotyPortal.ApplicationServices
 
     using MediaPortal.Configuration;
 
-    using SpotyPortal.Data;
-    using SpotyPortal.DomainServices;
-    using SpotyPortal.WebServices;
+    using global::SpotyPortal.Data;
+    using global::SpotyPortal.DomainServices;
+    using global::SpotyPortal.WebServices;
 
     /// <summary>
     /// Runs the one-off authorization from the settings window and prepares the plugin folders.

@@ -7,9 +7,9 @@ namespace SpotyPortal.ApplicationServices
 {
 
 
-    using SpotyPortal.Data;
-    using SpotyPortal.DomainServices;
-    using SpotyPortal.WebServices;
+    using global::SpotyPortal.Data;
+    using global::SpotyPortal.DomainServices;
+    using global::SpotyPortal.WebServices;
 
     /// <summary>
     /// Drives the plugin screen. It switches between the playlist list and one playlist's songs and

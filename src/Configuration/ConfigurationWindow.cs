@@ -5,7 +5,7 @@ namespace SpotyPortal.Configuration
     using System.Drawing;
     using System.Windows.Forms;
 
-    using SpotyPortal.ApplicationServices;
+    using global::SpotyPortal.ApplicationServices;
     public class ConfigurationWindow : Form
     {
         private IContainer components;
