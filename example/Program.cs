@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
+using MediaPortal.Configuration;
 using MediaPortal.GUI.Library;
 
 namespace Example
@@ -28,8 +29,18 @@ namespace Example
         return 1;
       }
       GUIWindowManager.Add(plugin);
+      if (mode != string.Empty && !SpotifyStub.SpotifyRedirect.Register())
+      {
+        Console.WriteLine("Set SPOTIFY_STUB to the Spotify stand-in's address (see README.md)");
+        return 1;
+      }
       if (mode == "setup")
       {
+        // Put in place as the plug-in's installation does: the page that ends the authorization.
+        string pluginConfig = Path.Combine(Config.GetFolder(Config.Dir.Config), "SpotyPortal");
+        Directory.CreateDirectory(pluginConfig);
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SpotyPortal.html"),
+                  Path.Combine(pluginConfig, "SpotyPortal.html"), true);
         plugin.ShowPlugin();
         Application.Run(Application.OpenForms[0]);
       }

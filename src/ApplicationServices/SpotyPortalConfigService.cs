@@ -44,6 +44,7 @@ namespace SpotyPortal.ApplicationServices
             httpServer.Run();
             httpServer.CallAuthorizationEndPoint(this.tokens);
             httpServer.Wait();
+            httpServer.Close();
             // Runs after Wait, once AuthTokenCallback has had its chance to store the code.
             this.tokenService.CreateConfiguration(this.tokens, redirectUri);
         }
