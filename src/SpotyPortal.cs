@@ -79,7 +79,7 @@ namespace SpotyPortal
       GUIPropertyManager.SetProperty("#SpotyPortal.Current.Album", currentSongInfo.AlbumTitle);
       GUIPropertyManager.SetProperty("#SpotyPortal.Current.PlayTime", playTimeStr + "/" + trackLengthStr);
       // These keys use the "#Spotify." prefix, not "#SpotyPortal.", so the skin must reference
-      // them under that name; the clear method leaves them set.
+      // them under that name.
       GUIPropertyManager.SetProperty("#Spotify.Next.Artist", currentSongInfo.NextArtist);
       GUIPropertyManager.SetProperty("#Spotify.Next.Title", currentSongInfo.NextSong);
     }
@@ -94,6 +94,8 @@ namespace SpotyPortal
       GUIPropertyManager.SetProperty("#SpotyPortal.Current.Title", string.Empty);
       GUIPropertyManager.SetProperty("#SpotyPortal.Current.Album", string.Empty);
       GUIPropertyManager.SetProperty("#SpotyPortal.Current.PlayTime", string.Empty);
+      GUIPropertyManager.SetProperty("#Spotify.Next.Artist", string.Empty);
+      GUIPropertyManager.SetProperty("#Spotify.Next.Title", string.Empty);
     }
     #endregion
 
@@ -261,7 +263,10 @@ namespace SpotyPortal
           if (!nowPlayingBackground.IsVisible)
           {
             nowPlayingBackground.IsVisible = true;
-            UpdateNowPlayingOverlay(new UpdatedSongInfo(currentTrack));
+            // Null from the playlist level, where the first track is not known; the progress
+            // thread fills the overlay then.
+            if (currentTrack != null)
+              UpdateNowPlayingOverlay(new UpdatedSongInfo(currentTrack));
           }
           break;
         case Action.ActionType.ACTION_STOP:
@@ -349,12 +354,9 @@ namespace SpotyPortal
         playList.SelectedListItemIndex = (musicInfoList.State == ListState.Playlists)
           ? lastSelectedPlaylistIndex
           : lastSelectedSongIndex;
-
-        // Rewritten on every pass with the same values; an empty list never sets them and leaves
-        // the previous count and name.
-        GUIPropertyManager.SetProperty("#SpotyPortal.MediasCount", musicInfoList.MusicInfo.Count.ToString());
-        GUIPropertyManager.SetProperty("#SpotyPortal.PlayListNameLabel", currentPlaylistName);
       }
+      GUIPropertyManager.SetProperty("#SpotyPortal.MediasCount", musicInfoList.MusicInfo.Count.ToString());
+      GUIPropertyManager.SetProperty("#SpotyPortal.PlayListNameLabel", currentPlaylistName);
       playList.Focus = true;
     }
 

@@ -285,17 +285,17 @@ namespace SpotyPortal.ApplicationServices
             lock (this.songListLock)
             {
                 this.spotifyFunctions.TransferPlayback(this.deviceId, tokens);
-                // In the song view playback starts at the selected song's index; in the playlist
-                // view it starts at the first track.
-                this.spotifyFunctions.StartPlayback(this.deviceId, tokens, this.currentShownPlaylistId, this.listState == ListState.Songs ? this.currentSongIndex : 0);
+                // In the song view playback starts at the selected song's position in the playlist;
+                // in the playlist view it starts at the first track, which is not known here.
+                this.spotifyFunctions.StartPlayback(this.deviceId, tokens, this.currentShownPlaylistId, this.listState == ListState.Songs ? this.currentShownSongInfo.Position : 0);
                 this.currentPlayingPlaylistId = this.currentShownPlaylistId;
-                this.currentPlayingSongInfo = this.currentShownSongInfo;
+                this.currentPlayingSongInfo = this.listState == ListState.Songs ? this.currentShownSongInfo : null;
                 this.playState = PlayState.Play;
             }
 
             this.StartSongAndTimeUpdateThread();
 
-            return this.currentShownSongInfo;
+            return this.currentPlayingSongInfo;
         }
 
         /// <summary>
@@ -321,7 +321,7 @@ namespace SpotyPortal.ApplicationServices
         /// </summary>
         internal void StopSongAndTimeUpdateThread()
         {
-            this.updateSongAndTimeSource.Cancel();         
+            this.updateSongAndTimeSource?.Cancel();         
             this.updateSongAndTimeThread?.Join();
             this.updateSongAndTimeThread = null;
         }

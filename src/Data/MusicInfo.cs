@@ -26,6 +26,11 @@ namespace SpotyPortal.Data
     public string Year { get; set; }
 
     public string ImagePath { get; set; }
+
+    /// <summary>
+    /// Zero-based position in the playlist itself, counting the tracks that the list skips.
+    /// </summary>
+    public int Position { get; set; }
   }
 
   /// <summary>

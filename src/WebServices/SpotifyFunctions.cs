@@ -55,6 +55,7 @@ namespace SpotyPortal.WebServices
 
       Dictionary<string, List<IMusicInfo>> songInfo = new Dictionary<string, List<IMusicInfo>>();
       List<IMusicInfo> songInfos = new List<IMusicInfo>();
+      int position = 0;
 
       do
       { 
@@ -73,7 +74,8 @@ namespace SpotyPortal.WebServices
               ImagePath = item.track.album.images[0].url,
               Duration = (ulong)item.track.duration_ms,
               AlbumTitle = item.track.album.name,
-              Year = item.track.album.release_date
+              Year = item.track.album.release_date,
+              Position = position
             };
 
             info.Artist = GetArtists(item.track.artists);
@@ -81,6 +83,7 @@ namespace SpotyPortal.WebServices
 
             songInfos.Add(info);
           }
+          position++;
         }
 
         // A null or empty "next" marks the last page and ends the loop.

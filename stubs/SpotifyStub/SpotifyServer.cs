@@ -123,7 +123,7 @@ namespace SpotifyStub
       {
         answer = Error(status = 400, e.Message);
       }
-      Log?.WriteLine("{0} {1} -> {2}", request.HttpMethod, request.Url.PathAndQuery, status);
+      Log?.WriteLine("{0:HH:mm:ss.f} {1} {2} -> {3}", DateTime.Now, request.HttpMethod, request.Url.PathAndQuery, status);
       if (status == 302)
         http.Response.Close();
       else
@@ -229,7 +229,7 @@ namespace SpotifyStub
           var next = Enumerable.Range(1, Math.Max(0, order.Count - 1))
                                .Where(n => Repeat != "off" || place + n < order.Count)
                                .Select(n => context["tracks"][order[(place + n) % order.Count]]);
-          return new JObject { ["currently_playing"] = TrackJson(Current), ["queue"] = new JArray(next.Select(TrackJson)) };
+          return new JObject { ["currently_playing"] = TrackJson(Current), ["queue"] = new JArray(next.Select(TrackJson).Where(t => t != null)) };
         case "GET /me/player/devices":
           status = 200;
           return new JObject { ["devices"] = new JArray(devices.Select(DeviceJson)) };

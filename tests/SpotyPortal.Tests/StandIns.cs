@@ -43,6 +43,8 @@ namespace SpotyPortal.Tests
 
     public static string PluginConfig => Path.Combine(Config.GetFolder(Config.Dir.Config), "SpotyPortal");
 
+    public static string Thumbs => Path.Combine(Config.GetFolder(Config.Dir.Thumbs), "SpotyPortal");
+
     public static string TokensFile => Path.Combine(PluginConfig, "tokens.json");
 
     /// <summary>
