@@ -123,13 +123,10 @@ namespace MediaPortal.GUI.Library
       get { return Window != null && Window.FocusedControl == this; }
       set
       {
-        if (value)
-        {
-          Window.FocusedControl = this;
-          OnFocus();
-        }
-        else if (Focus)
-          Window.FocusedControl = null;
+        if (!value)
+          return;
+        Window.FocusedControl = this;
+        OnFocus();
       }
     }
 

@@ -384,8 +384,7 @@ namespace SpotifyStub
       return new JObject
       {
         ["id"] = playlist["id"], ["name"] = playlist["name"], ["owner"] = new JObject { ["display_name"] = playlist["owner"] },
-        ["images"] = new JArray(new JObject { ["url"] = $"{prefix}image/cover-{playlist["id"]}", ["width"] = null, ["height"] = null }),
-        ["tracks"] = new JObject { ["total"] = playlist["tracks"].Count() }
+        ["images"] = new JArray(new JObject { ["url"] = $"{prefix}image/cover-{playlist["id"]}", ["width"] = null, ["height"] = null })
       };
     }
 
@@ -397,7 +396,7 @@ namespace SpotifyStub
       return new JObject
       {
         ["id"] = track["id"], ["name"] = track["name"], ["duration_ms"] = track["duration_ms"],
-        ["is_playable"] = (bool?) track["playable"] ?? true, ["is_local"] = (bool?) track["local"] ?? false,
+        ["is_playable"] = (bool?) track["playable"] ?? true,
         ["artists"] = new JArray(track["artists"].Select(a => new JObject { ["name"] = a })),
         ["album"] = new JObject
         {

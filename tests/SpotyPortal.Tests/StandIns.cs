@@ -17,7 +17,7 @@ namespace SpotyPortal.Tests
   /// The Spotify stand-in on 127.0.0.1, the browser stand-in on PATH, a fresh PROGRAMDATA folder
   /// and the plug-in's callback page put in place as its installation does.
   /// </summary>
-  public class StandIns : IDisposable
+  public class StandIns
   {
     private static SpotifyServer server;
 
@@ -65,16 +65,6 @@ namespace SpotyPortal.Tests
     {
       using (var file = File.OpenRead(TokensFile))
         return (TokenEntities) new DataContractJsonSerializer(typeof(TokenEntities)).ReadObject(file);
-    }
-
-    internal static void WriteTokens(TokenEntities tokens)
-    {
-      using (var file = File.Create(TokensFile))
-        new DataContractJsonSerializer(typeof(TokenEntities)).WriteObject(file, tokens);
-    }
-
-    public void Dispose()
-    {
     }
   }
 
