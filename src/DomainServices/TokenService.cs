@@ -128,7 +128,7 @@ namespace SpotyPortal.DomainServices
     public int GetTimeLeftForSpotifyTokens()
     {
       TokenEntities t = Tokens;
-      return (int)t.CreationTime.AddSeconds(t.ExpiresIn - 200).Subtract(DateTime.Now).TotalMilliseconds;
+      return (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, t.CreationTime.AddSeconds(t.ExpiresIn - 200).Subtract(DateTime.Now).TotalMilliseconds));
     }
 
     /// <summary>

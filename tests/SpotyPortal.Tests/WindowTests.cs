@@ -3,8 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Runtime.Serialization.Json;
 using System.Threading;
 using MediaPortal.GUI.Library;
+using SpotyPortal.Data;
 using Xunit;
 using Action = MediaPortal.GUI.Library.Action;
 
@@ -266,15 +268,16 @@ namespace SpotyPortal.Tests
     [Fact]
     public void ExpiredTokensAreRefreshedBeforeTheFirstRequest()
     {
-      standIns.Server.ExpiresIn = 1;
-      standIns.Authorize();
-      standIns.Server.ExpiresIn = 3600;
-      string expired = StandIns.ReadTokens().AccessToken;
-      Thread.Sleep(1100);
+      // Last refreshed a month ago: the time left no longer fits an int.
+      var stale = StandIns.ReadTokens();
+      stale.CreationTime = DateTime.Now.AddDays(-30);
+      stale.AccessToken = "expired-a-month-ago";
+      using (var file = File.Create(StandIns.TokensFile))
+        new DataContractJsonSerializer(typeof(TokenEntities)).WriteObject(file, stale);
       Open();
 
       Assert.Equal(4, Labels.Length);
-      Assert.NotEqual(expired, StandIns.ReadTokens().AccessToken);
+      Assert.NotEqual(stale.AccessToken, StandIns.ReadTokens().AccessToken);
     }
   }
 }
