@@ -21,8 +21,9 @@ namespace SpotyPortal.DomainServices
     }
 
     /// <summary>
-    /// Sleeps until the tokens are close to expiry, refreshes them, and repeats; leaves the loop as
-    /// soon as cancellation is signalled while waiting.
+    /// Sleeps until the tokens are close to expiry, refreshes them, and repeats; a failed refresh is
+    /// tried again after 2 seconds. Leaves the loop as soon as cancellation is signalled while
+    /// waiting.
     /// </summary>
     public void CheckingToUpdateTokens(CancellationToken token)
     {
@@ -37,7 +38,16 @@ namespace SpotyPortal.DomainServices
           if (token.WaitHandle.WaitOne(msLeft))
             break;
         }
-        tokenService.UpdateTokens();
+        try
+        {
+          tokenService.UpdateTokens();
+        }
+        catch (Exception e)
+        {
+          Console.WriteLine(e.Message);
+          if (token.WaitHandle.WaitOne(2000))
+            break;
+        }
       }
     }
 

@@ -76,8 +76,8 @@ namespace SpotyPortal.DomainServices
     }
 
     /// <summary>
-    /// Replaces the held tokens with inTokens; on failure the error is only written to the console
-    /// and the token fields stay as they were.
+    /// Replaces the held tokens with inTokens; on failure the error is written to the console and
+    /// thrown again, so nothing is saved.
     /// </summary>
     internal void CreateAccessToken(TokenEntities inTokens, string redirectUri)
     {
@@ -98,9 +98,8 @@ namespace SpotyPortal.DomainServices
 
         byte[] data = ASCIIEncoding.ASCII.GetBytes(postData);
         request.ContentLength = data.Length;
-        Stream requestStream = request.GetRequestStream();
-        requestStream.Write(data, 0, data.Length);
-        requestStream.Close();
+        using (Stream requestStream = request.GetRequestStream())
+          requestStream.Write(data, 0, data.Length);
 
         using (Stream responseStream = ((HttpWebResponse)request.GetResponse()).GetResponseStream())
         {
@@ -118,6 +117,7 @@ namespace SpotyPortal.DomainServices
       catch (Exception e)
       {
         Console.WriteLine(e.Message);
+        throw;
       }
     }
 
@@ -154,9 +154,8 @@ namespace SpotyPortal.DomainServices
 
         byte[] data = ASCIIEncoding.ASCII.GetBytes(postData);
         request.ContentLength = data.Length;
-        Stream requestStream = request.GetRequestStream();
-        requestStream.Write(data, 0, data.Length);
-        requestStream.Close();
+        using (Stream requestStream = request.GetRequestStream())
+          requestStream.Write(data, 0, data.Length);
 
         using (Stream responseStream = ((HttpWebResponse)request.GetResponse()).GetResponseStream())
         {

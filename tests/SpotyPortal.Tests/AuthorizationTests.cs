@@ -2,6 +2,8 @@ using System;
 using System.Net;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
+using SpotyPortal.Configuration;
 using SpotyPortal.WebServices;
 using Xunit;
 
@@ -33,6 +35,25 @@ namespace SpotyPortal.Tests
       {
         client.Headers.Add("Authorization", "Bearer " + tokens.AccessToken);
         Assert.Contains("lena.berg", client.DownloadString("https://api.spotify.com/v1/me"));
+      }
+    }
+
+    [Fact]
+    public void AFailedCodeExchangeFailsTheAuthorizationAndKeepsTheSavedTokens()
+    {
+      using (var dialog = new ConfigurationWindow())
+      {
+        dialog.Show();
+        dialog.Controls["clientIdTextBox"].Text = "spotyportal-example";
+        dialog.Controls["clientSecretTextBox"].Text = "example-secret";
+        var authorize = (Button) dialog.Controls["authorizeButton"];
+        authorize.PerformClick();
+        var saved = StandIns.ReadTokens();
+        dialog.Controls["clientSecretTextBox"].Text = "wrong-secret";
+
+        Assert.Throws<WebException>(() => authorize.PerformClick());
+        Assert.Equal("example-secret", StandIns.ReadTokens().ClientSecret);
+        Assert.Equal(saved.AccessToken, StandIns.ReadTokens().AccessToken);
       }
     }
 

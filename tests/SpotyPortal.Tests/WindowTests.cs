@@ -7,6 +7,7 @@ using System.Runtime.Serialization.Json;
 using System.Threading;
 using MediaPortal.GUI.Library;
 using SpotyPortal.Data;
+using SpotyPortal.DomainServices;
 using Xunit;
 using Action = MediaPortal.GUI.Library.Action;
 
@@ -62,6 +63,9 @@ namespace SpotyPortal.Tests
     private string[] Labels => List.ListItems.Select(i => i.Label).ToArray();
 
     private static string Property(string name) => GUIPropertyManager.GetProperty(name);
+
+    private static object Field(object owner, string name) =>
+      owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 
     private static int Player(string method, string command, string body = "")
     {
@@ -243,9 +247,7 @@ namespace SpotyPortal.Tests
       Assert.False(standIns.Server.IsPlaying);
       Assert.Null(GUIWindowManager.ActiveWindow);
       Assert.Equal(string.Empty, Property("#SpotyPortal.Current.Title"));
-      var service = typeof(SpotyPortal).GetField("spotyPortalService", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
-      var watcher = (Thread) service.GetType().GetField("updateTokenThread", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(service);
-      Assert.False(watcher.IsAlive);
+      Assert.False(((Thread) Field(Field(window, "spotyPortalService"), "updateTokenThread")).IsAlive);
     }
 
     [Fact]
@@ -263,6 +265,25 @@ namespace SpotyPortal.Tests
       Assert.NotEqual(before.AccessToken, after.AccessToken);
       Assert.Equal(before.RefreshToken, after.RefreshToken);
       Assert.Equal(3600, after.ExpiresIn);
+    }
+
+    [Fact]
+    public void AFailedRefreshIsTriedAgain()
+    {
+      standIns.Server.ExpiresIn = 203;
+      standIns.Authorize();
+      standIns.Server.ExpiresIn = 3600;
+      string accessToken = StandIns.ReadTokens().AccessToken;
+      Open();
+      var tokens = ((TokenService) Field(Field(window, "spotyPortalService"), "tokenService")).Tokens;
+      string refreshToken = tokens.RefreshToken;
+      tokens.RefreshToken = "unknown-to-the-stand-in";
+
+      Thread.Sleep(4000);
+      Assert.Equal(accessToken, StandIns.ReadTokens().AccessToken);
+      tokens.RefreshToken = refreshToken;
+      Thread.Sleep(2500);
+      Assert.NotEqual(accessToken, StandIns.ReadTokens().AccessToken);
     }
 
     [Fact]
