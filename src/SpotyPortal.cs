@@ -194,7 +194,8 @@ namespace SpotyPortal
       #region Windows Buttons
       if (controlId == playList.GetID)
       {
-        if (actionType == Action.ActionType.ACTION_SELECT_ITEM)
+        // An empty list has nothing to open or play.
+        if (actionType == Action.ActionType.ACTION_SELECT_ITEM && playList.SelectedListItem != null)
         {
           var controlItem = playList.SelectedListItem;
           // A non-null result means the selection drilled into a list; null means a song was

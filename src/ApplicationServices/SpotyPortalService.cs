@@ -285,9 +285,10 @@ namespace SpotyPortal.ApplicationServices
             lock (this.songListLock)
             {
                 this.spotifyFunctions.TransferPlayback(this.deviceId, tokens);
-                // In the song view playback starts at the selected song's position in the playlist;
-                // in the playlist view it starts at the first track, which is not known here.
-                this.spotifyFunctions.StartPlayback(this.deviceId, tokens, this.currentShownPlaylistId, this.listState == ListState.Songs ? this.currentShownSongInfo.Position : 0);
+                // In the song view playback starts at the selected song's position in the playlist
+                // (at the first track when no song is shown); in the playlist view it starts at the
+                // first track, which is not known here.
+                this.spotifyFunctions.StartPlayback(this.deviceId, tokens, this.currentShownPlaylistId, this.listState == ListState.Songs ? this.currentShownSongInfo?.Position ?? 0 : 0);
                 this.currentPlayingPlaylistId = this.currentShownPlaylistId;
                 this.currentPlayingSongInfo = this.listState == ListState.Songs ? this.currentShownSongInfo : null;
                 this.playState = PlayState.Play;
@@ -370,12 +371,14 @@ namespace SpotyPortal.ApplicationServices
         }
 
         /// <summary>
-        /// Only records the selection; nothing is fetched until the next click or page load.
+        /// Only records the selection, and forgets the song shown of another playlist; nothing is
+        /// fetched until the next click or page load.
         /// </summary>
         internal void UpdateCurrentPlaylist(string playListId, int selectedListItemIndex)
         {
             this.currentShownPlaylistId = playListId;
             this.currentPlaylistIndex = selectedListItemIndex;
+            this.currentShownSongInfo = null;
         }
 
         /// <summary>

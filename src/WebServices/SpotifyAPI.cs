@@ -109,7 +109,7 @@ namespace SpotyPortal.WebServices
       return result;
     }
 
-    internal void PutData<T>(string userEndPoint, List<string> scopes, T data, TokenEntities tokens)
+    internal bool PutData<T>(string userEndPoint, List<string> scopes, T data, TokenEntities tokens)
     {
       #region Check valid token & scope
       string accessToken = tokens.AccessToken;
@@ -141,17 +141,21 @@ namespace SpotyPortal.WebServices
         request.ContentLength = jsonData.Length;
         // The body is written before GetResponse; ContentLength must equal the bytes written or
         // the request fails.
-        request.GetRequestStream().Write(jsonData, 0, jsonData.Length);
+        using (Stream requestStream = request.GetRequestStream())
+          requestStream.Write(jsonData, 0, jsonData.Length);
       }
       try
       {
-        // Responses are not read or disposed; errors, including non-success status codes, are only
-        // written to the console.
+        // Responses are closed unread; errors, including non-success status codes, are written to
+        // the console and give false.
         var httpResponse = (HttpWebResponse)request.GetResponse();
+        httpResponse.Close();
+        return true;
       }
       catch (Exception ex)
       {
         Console.WriteLine(ex.Message);
+        return false;
       }
     }
 
@@ -173,6 +177,7 @@ namespace SpotyPortal.WebServices
       try
       {
         var httpResponse = (HttpWebResponse)request.GetResponse();
+        httpResponse.Close();
       }
       catch (Exception ex)
       {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using SpotyPortal.Data;
 using SpotyPortal.Data.SpotifyClasses;
 using SpotyPortal.Token;
@@ -25,7 +26,8 @@ namespace SpotyPortal.WebServices
 
       Dictionary<string, IMusicInfo> items = new Dictionary<string, IMusicInfo>();
 
-      foreach(Playlist p in playlists.items)
+      // A failed request gives null, which lists no playlists.
+      foreach(Playlist p in playlists?.items ?? new Playlist[0])
       {
           PlaylistInfo info = new PlaylistInfo
           {
@@ -61,7 +63,8 @@ namespace SpotyPortal.WebServices
       { 
         SpotifyPlaylistItems playlistItems = GetData<SpotifyPlaylistItems>(request, scopes, tokens);
 
-        foreach (PlaylistItem item in playlistItems.items)
+        // A failed request gives null, which ends the list there.
+        foreach (PlaylistItem item in playlistItems?.items ?? new PlaylistItem[0])
         {
           // Local files, removed tracks (null track) and unplayable tracks are skipped, so list
           // positions may differ from positions in the playlist itself.
@@ -71,7 +74,7 @@ namespace SpotyPortal.WebServices
             {
               Id = item.track.id,
               Name = item.track.name,
-              ImagePath = item.track.album.images[0].url,
+              ImagePath = item.track.album.images.Length > 0 ? item.track.album.images[0].url : string.Empty,
               Duration = (ulong)item.track.duration_ms,
               AlbumTitle = item.track.album.name,
               Year = item.track.album.release_date,
@@ -87,7 +90,7 @@ namespace SpotyPortal.WebServices
         }
 
         // A null or empty "next" marks the last page and ends the loop.
-        request = playlistItems.next;
+        request = playlistItems?.next;
 
       } while (!string.IsNullOrEmpty(request));
 
@@ -167,12 +170,17 @@ namespace SpotyPortal.WebServices
       {
         //ignore
       }
+      // A cover that can't be downloaded skips this update, so the progress thread goes on.
+      catch (WebException e)
+      {
+        Console.WriteLine(e.Message);
+      }
 
       return null;
     }
 
     /// <summary>
-    /// Throws if the response or its devices array is null.
+    /// A failed request gives no devices.
     /// </summary>
     internal List<AvailableDevices> GetAvailableDevices(TokenEntities tokens)
     {
@@ -182,7 +190,7 @@ namespace SpotyPortal.WebServices
 
       List<AvailableDevices> devices = new List<AvailableDevices>();
 
-      foreach(Device d in  availableDevices.devices)
+      foreach(Device d in  availableDevices?.devices ?? new Device[0])
       {
         AvailableDevices device = new AvailableDevices
         {
@@ -199,7 +207,7 @@ namespace SpotyPortal.WebServices
     }
 
     /// <summary>
-    /// Always returns true; the result of PutData is not checked.
+    /// False when the request failed.
     /// </summary>
     internal bool TransferPlayback(string deviceId, TokenEntities tokens)
     {
@@ -212,9 +220,7 @@ namespace SpotyPortal.WebServices
         device_ids = new string[] {deviceId}
       };
 
-      PutData<SpotifyTransferBody>(request, scopes, body, tokens);
-
-      return true;
+      return PutData<SpotifyTransferBody>(request, scopes, body, tokens);
     }
 
     /// <summary>
@@ -329,6 +335,8 @@ namespace SpotyPortal.WebServices
 
       string request = "https://api.spotify.com/v1/me";
       SpotifyUserProfile profile = GetData<SpotifyUserProfile>(request, scopes, tokens);
+      if (profile == null)
+        throw new WebException("The user's profile could not be read");
 
       return new UserProfile
       {
@@ -362,11 +370,11 @@ namespace SpotyPortal.WebServices
           }
           else if (a == artists[artists.Length - 2])
           {
-            name += string.Format($"{a.name} & ");
+            name += string.Format("{0} & ", a.name);
           }
           else
           {
-            name += string.Format($"{a.name}, ");
+            name += string.Format("{0}, ", a.name);
           }
         }
 
@@ -395,11 +403,11 @@ namespace SpotyPortal.WebServices
           }
           else if (a == artists[artists.Length - 2])
           {
-            name += string.Format($"{a.name} & ");
+            name += string.Format("{0} & ", a.name);
           }
           else
           {
-            name += string.Format($"{a.name}, ");
+            name += string.Format("{0}, ", a.name);
           }
         }
 

@@ -401,7 +401,8 @@ namespace SpotifyStub
         ["album"] = new JObject
         {
           ["name"] = track["album"], ["release_date"] = track["release_date"],
-          ["images"] = new JArray(new[] { 640, 300, 64 }.Select(w => new JObject
+          // A track marked "cover": false has an album without images.
+          ["images"] = new JArray(((bool?) track["cover"] ?? true ? new[] { 640, 300, 64 } : new int[0]).Select(w => new JObject
           {
             ["url"] = $"{prefix}image/album-{album}-{w}", ["width"] = w, ["height"] = w
           }))

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Runtime.Serialization.Json;
 using System.Threading;
 using MediaPortal.GUI.Library;
+using SpotifyStub;
 using SpotyPortal.Data;
 using SpotyPortal.DomainServices;
 using Xunit;
@@ -152,15 +153,50 @@ namespace SpotyPortal.Tests
     }
 
     [Fact]
-    public void ASongListWithoutPlayableSongsShowsItsOwnCountAndName()
+    public void ASongListWithoutPlayableSongsShowsItsOwnCountAndNameAndNoSongOfAnotherList()
     {
       Open();
-      Send(Action.ActionType.ACTION_MOVE_DOWN, 3);
+      Send(Action.ActionType.ACTION_MOVE_DOWN);
+      Send(Action.ActionType.ACTION_SELECT_ITEM);
+      Send(Action.ActionType.ACTION_PREVIOUS_MENU);
+      Send(Action.ActionType.ACTION_MOVE_DOWN, 2);
       Send(Action.ActionType.ACTION_SELECT_ITEM);
 
       Assert.Empty(Labels);
       Assert.Equal("0", Property("#SpotyPortal.MediasCount"));
       Assert.Equal("Voice Memos", Property("#SpotyPortal.PlayListNameLabel"));
+      Send(Action.ActionType.ACTION_SELECT_ITEM);
+      Assert.False(standIns.Server.IsPlaying);
+      Send(Action.ActionType.ACTION_MUSIC_PLAY);
+      Assert.NotEqual("Blue Lanterns", Property("#SpotyPortal.Current.Title"));
+    }
+
+    [Fact]
+    public void ASongWhoseAlbumHasNoImagesIsListedWithoutOne()
+    {
+      Open();
+      Send(Action.ActionType.ACTION_SELECT_ITEM);
+
+      Assert.Equal(new[] { "First Light", "Kettle On", "Window Seat" }, Labels);
+      Assert.Equal(string.Empty, List.ListItems[2].ThumbnailImage);
+    }
+
+    [Fact]
+    public void RefusedRequestsLeaveTheListsEmptyAndNothingPlaying()
+    {
+      Open();
+      Send(Action.ActionType.ACTION_MOVE_DOWN);
+      // As after the stand-in's restart: it knows no access token any more.
+      ((System.Collections.IDictionary) Field(standIns.Server, "accessTokens")).Clear();
+
+      Send(Action.ActionType.ACTION_SELECT_ITEM);
+      Assert.Empty(Labels);
+      Send(Action.ActionType.ACTION_MUSIC_PLAY);
+      Assert.False(standIns.Server.IsPlaying);
+      Open();
+      Assert.Empty(Labels);
+      Send(Action.ActionType.ACTION_SELECT_ITEM);
+      Assert.Empty(Labels);
     }
 
     [Fact]
