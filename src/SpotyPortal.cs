@@ -186,7 +186,7 @@ namespace SpotyPortal
       // The service decides whether playlists or songs are returned, so reopening the window
       // restores the last level shown.
       var playlist = spotyPortalService.OnPageLoad();
-      UpdateListControll(playlist);
+      UpdateListControl(playlist);
     }
 
     protected override void OnClicked(int controlId, GUIControl control, Action.ActionType actionType)
@@ -202,7 +202,7 @@ namespace SpotyPortal
           // selected and should play.
           MusicInfoList playlist = spotyPortalService.OnClickedInList();
           if (playlist != null)
-            UpdateListControll(playlist);
+            UpdateListControl(playlist);
           else
           {
             var currentTrack = spotyPortalService.StartPlayingSong();
@@ -253,7 +253,7 @@ namespace SpotyPortal
             base.OnAction(action);
             return;
           }
-          UpdateListControll(playlist);
+          UpdateListControl(playlist);
           // Returns without the base call, so going up one list level stays inside the plugin.
           return;
           #endregion
@@ -311,9 +311,9 @@ namespace SpotyPortal
     /// Hours appear only when nonzero or when there are days. Example: 3725000 ms gives "01:02:05",
     /// 65000 ms gives "01:05". Days come from TimeSpan.Days, so days of any size still print.
     /// </summary>
-    private string MillisecondsToShortString(ulong lenght)
+    private string MillisecondsToShortString(ulong length)
     {
-      TimeSpan tsLen = TimeSpan.FromMilliseconds(lenght);
+      TimeSpan tsLen = TimeSpan.FromMilliseconds(length);
 
       int days = tsLen.Days;
       int hours = tsLen.Hours;
@@ -331,7 +331,7 @@ namespace SpotyPortal
     /// Updates the list from a MusicInfoList, Playlists or Songs
     /// </summary>
     /// <param name="musicInfoList"></param>
-    private void UpdateListControll(MusicInfoList musicInfoList)
+    private void UpdateListControl(MusicInfoList musicInfoList)
     {
       // The playlist name label is shown only at song level.
       playListNameLabel.IsVisible = (musicInfoList.State == ListState.Songs);

@@ -50,7 +50,7 @@ namespace SpotyPortal.ApplicationServices
         /// Also handed to ThreadService, so the start-playback block below is serialized with
         /// whatever that service locks.
         /// </summary>
-        private readonly object songListLock = new object();
+        private readonly object playbackLock = new object();
 
         private int currentPlaylistIndex;
 
@@ -72,7 +72,7 @@ namespace SpotyPortal.ApplicationServices
 
         private CancellationTokenSource updateSongAndTimeSource;
 
-        private CancellationToken updateSongAndTimecancelToken;
+        private CancellationToken updateSongAndTimeCancelToken;
 
         internal event EventHandler<SongInfoEventArgs> SongAndTimeUpdate;
 
@@ -80,7 +80,7 @@ namespace SpotyPortal.ApplicationServices
         {
             this.spotifyFunctions = new SpotifyFunctions();
             this.tokenService = new TokenService(this.spotifyFunctions);
-            this.threadService = new ThreadService(this.tokenService, this.spotifyFunctions, this.songListLock);
+            this.threadService = new ThreadService(this.tokenService, this.spotifyFunctions, this.playbackLock);
             this.threadService.SongAndTimeUpdate += this.SongAndTimeIsUpdated;
         }
 
@@ -152,30 +152,30 @@ namespace SpotyPortal.ApplicationServices
         /// playlist entry; later visits read the cache. The id must already be a key in
         /// playlistList, or the duration assignment throws KeyNotFoundException.
         /// </summary>
-        private MusicInfoList GetPlayListItems(string playlist)
+        private MusicInfoList GetPlayListItems(string playlistId)
         {
             var musicInfoList = new MusicInfoList();
-            this.currentShownPlaylistId = playlist;
+            this.currentShownPlaylistId = playlistId;
 
-            if (!this.songList.ContainsKey(playlist))
+            if (!this.songList.ContainsKey(playlistId))
             {
-                var playlistItems = this.spotifyFunctions.GetPlaylistItems(this.tokenService.Tokens, playlist);
+                var playlistItems = this.spotifyFunctions.GetPlaylistItems(this.tokenService.Tokens, playlistId);
                 // The fetched dictionary must contain the requested id as a key.
-                this.songList.Add(playlist, playlistItems[playlist]);
+                this.songList.Add(playlistId, playlistItems[playlistId]);
                 // For example, songs of 200000 and 180000 add up to 380000.
                 ulong playlistDuration = 0;
-                foreach (IMusicInfo playlistItem in playlistItems[playlist])
+                foreach (IMusicInfo playlistItem in playlistItems[playlistId])
                 {
                     playlistDuration = playlistDuration + playlistItem.Duration;
                 }
 
-                this.playlistList[playlist].Duration = playlistDuration;
+                this.playlistList[playlistId].Duration = playlistDuration;
             }
 
             this.listState = ListState.Songs;
 
             musicInfoList.State = this.listState;
-            musicInfoList.MusicInfo = this.songList[playlist];
+            musicInfoList.MusicInfo = this.songList[playlistId];
             return musicInfoList;
         }
 
@@ -282,7 +282,7 @@ namespace SpotyPortal.ApplicationServices
 
             // Transfer comes before start so playback begins on this device. The playing ids and
             // state are updated under the same lock the progress thread receives.
-            lock (this.songListLock)
+            lock (this.playbackLock)
             {
                 this.spotifyFunctions.TransferPlayback(this.deviceId, tokens);
                 // In the song view playback starts at the selected song's position in the playlist
@@ -310,8 +310,8 @@ namespace SpotyPortal.ApplicationServices
             if (this.updateSongAndTimeThread == null)
             {       
                 this.updateSongAndTimeSource = new CancellationTokenSource();
-                this.updateSongAndTimecancelToken = this.updateSongAndTimeSource.Token;
-                this.updateSongAndTimeThread = new Thread(() => this.threadService.UpdatingSongAndTime(this.updateSongAndTimecancelToken));
+                this.updateSongAndTimeCancelToken = this.updateSongAndTimeSource.Token;
+                this.updateSongAndTimeThread = new Thread(() => this.threadService.UpdatingSongAndTime(this.updateSongAndTimeCancelToken));
                 this.updateSongAndTimeThread.Start();
             }
         }
@@ -328,7 +328,7 @@ namespace SpotyPortal.ApplicationServices
         }
 
         /// <summary>
-        /// Play pauses through StopPlayback and Pause resumes through PlayPausePlayback. Stop does
+        /// Play pauses through PausePlayback and Pause resumes through ResumePlayback. Stop does
         /// nothing, so after a stop only StartPlayingSong resumes.
         /// </summary>
         internal void PlayPausePlayingSong()
@@ -338,11 +338,11 @@ namespace SpotyPortal.ApplicationServices
                 case PlayState.Stop:
                     break;
                 case PlayState.Play:
-                    this.spotifyFunctions.StopPlayback(this.deviceId, this.tokenService.Tokens);
+                    this.spotifyFunctions.PausePlayback(this.deviceId, this.tokenService.Tokens);
                     this.playState = PlayState.Pause;
                     break;
                 case PlayState.Pause:
-                    this.spotifyFunctions.PlayPausePlayback(this.deviceId, this.tokenService.Tokens);
+                    this.spotifyFunctions.ResumePlayback(this.deviceId, this.tokenService.Tokens);
                     this.playState = PlayState.Play;
                     break;
                 default:
@@ -351,11 +351,11 @@ namespace SpotyPortal.ApplicationServices
         }
 
         /// <summary>
-        /// Sends stop even if nothing was playing, then waits for the progress thread to end.
+        /// Sends pause even if nothing was playing, then waits for the progress thread to end.
         /// </summary>
         internal void StopPlayingSong()
         {
-            this.spotifyFunctions.StopPlayback(this.deviceId, this.tokenService.Tokens);
+            this.spotifyFunctions.PausePlayback(this.deviceId, this.tokenService.Tokens);
             this.playState = PlayState.Stop;
             this.StopSongAndTimeUpdateThread();
         }

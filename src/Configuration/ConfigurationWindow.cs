@@ -60,7 +60,7 @@ namespace SpotyPortal.Configuration
         /// <summary>
         /// Only closes the window; the typed credentials are not kept.
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void closeButton_Click(object sender, EventArgs e)
         {
             this.Close();
         }
@@ -82,7 +82,7 @@ namespace SpotyPortal.Configuration
             this.clientSecretLabel = new System.Windows.Forms.Label();
             this.clientSecretTextBox = new System.Windows.Forms.TextBox();
             this.authorizeButton = new System.Windows.Forms.Button();
-            this.button1 = new System.Windows.Forms.Button();
+            this.closeButton = new System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
             // clientIdLabel
@@ -129,22 +129,22 @@ namespace SpotyPortal.Configuration
             this.authorizeButton.UseVisualStyleBackColor = true;
             this.authorizeButton.Click += new System.EventHandler(this.authorizeButton_Click);
             // 
-            // button1
+            // closeButton
             // 
-            this.button1.Location = new System.Drawing.Point(211, 113);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(75, 23);
-            this.button1.TabIndex = 7;
-            this.button1.Text = "Close";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.closeButton.Location = new System.Drawing.Point(211, 113);
+            this.closeButton.Name = "closeButton";
+            this.closeButton.Size = new System.Drawing.Size(75, 23);
+            this.closeButton.TabIndex = 7;
+            this.closeButton.Text = "Close";
+            this.closeButton.UseVisualStyleBackColor = true;
+            this.closeButton.Click += new System.EventHandler(this.closeButton_Click);
             // 
             // ConfigurationWindow
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(298, 151);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.closeButton);
             this.Controls.Add(this.authorizeButton);
             this.Controls.Add(this.clientSecretTextBox);
             this.Controls.Add(this.clientSecretLabel);
@@ -165,6 +165,6 @@ namespace SpotyPortal.Configuration
         private System.Windows.Forms.Label clientSecretLabel;
         private System.Windows.Forms.TextBox clientSecretTextBox;
         private System.Windows.Forms.Button authorizeButton;
-        private System.Windows.Forms.Button button1;
+        private System.Windows.Forms.Button closeButton;
     }
 }

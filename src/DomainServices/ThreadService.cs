@@ -9,15 +9,15 @@ namespace SpotyPortal.DomainServices
   {
     private readonly TokenService tokenService;
     private readonly SpotifyFunctions spotifyFunctions;
-    private readonly object songListLock;
+    private readonly object playbackLock;
 
     internal event EventHandler<SongAndTimeUpdateEventArgs> SongAndTimeUpdate;
 
-    internal ThreadService(TokenService tokenService, SpotifyFunctions spotifyFunctions, object songListLock)
+    internal ThreadService(TokenService tokenService, SpotifyFunctions spotifyFunctions, object playbackLock)
     {
       this.tokenService = tokenService;
       this.spotifyFunctions = spotifyFunctions;
-      this.songListLock = songListLock;
+      this.playbackLock = playbackLock;
     }
 
     /// <summary>
@@ -59,9 +59,9 @@ namespace SpotyPortal.DomainServices
     {
       while (!cancellation.IsCancellationRequested)
       {
-        // Holds the shared song list lock across the web call and the event, so handlers run under
+        // Holds the shared playback lock across the web call and the event, so handlers run under
         // it.
-        lock (songListLock)
+        lock (playbackLock)
         {
           UpdatedSongInfo updatedTrack = spotifyFunctions.GetCurrentPlayingTrack(tokenService.Tokens);
 

@@ -273,7 +273,7 @@ namespace SpotyPortal.WebServices
       /// <summary>
       /// Sends play with no body, which resumes the current context on the device.
       /// </summary>
-      internal void PlayPausePlayback(string deviceId, TokenEntities tokens)
+      internal void ResumePlayback(string deviceId, TokenEntities tokens)
       {
         List<string> scopes = new List<string> { Scope.GetScope(Scope.ScopeType.UserModifyPlaybackState) };
 
@@ -284,7 +284,7 @@ namespace SpotyPortal.WebServices
         PutData(request, scopes, emptyBody, tokens);
       }
 
-    internal void StopPlayback(string deviceId, TokenEntities tokens)
+    internal void PausePlayback(string deviceId, TokenEntities tokens)
     {
       List<string> scopes = new List<string> { Scope.GetScope(Scope.ScopeType.UserModifyPlaybackState) };
 

@@ -40,7 +40,7 @@ namespace SpotyPortal.Tests
         clientId.Text = string.Empty;
         Assert.False(authorize.Enabled);
 
-        ((Button) dialog.Controls["button1"]).PerformClick();
+        ((Button) dialog.Controls["closeButton"]).PerformClick();
         Assert.True(dialog.IsDisposed);
       }
     }
