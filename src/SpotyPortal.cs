@@ -59,8 +59,7 @@ namespace SpotyPortal
     /// </summary>
     private void SongAndTimeIsUpdated(object sender, SongInfoEventArgs e)
     {
-      UpdatedSongInfo songInfo = e.CurrentPlayingTrack;
-      UpdateNowPlayingOverlay(songInfo);
+      UpdateNowPlayingOverlay(e.CurrentPlayingTrack);
     }
 
     /// <summary>
@@ -135,7 +134,7 @@ namespace SpotyPortal
     {
       // Must equal GetID below, or MediaPortal's home button would open a different window than
       // the one this class registers.
-      return 51778;
+      return GetID;
     }
 
     public bool HasSetup()
@@ -197,7 +196,6 @@ namespace SpotyPortal
         // An empty list has nothing to open or play.
         if (actionType == Action.ActionType.ACTION_SELECT_ITEM && playList.SelectedListItem != null)
         {
-          var controlItem = playList.SelectedListItem;
           // A non-null result means the selection drilled into a list; null means a song was
           // selected and should play.
           MusicInfoList playlist = spotyPortalService.OnClickedInList();
@@ -320,11 +318,9 @@ namespace SpotyPortal
       int minutes = tsLen.Minutes;
       int seconds = tsLen.Seconds;
 
-      string sTimeLeft = (days > 0 ? string.Format("{0:D2}:", days) : string.Empty) +
-                         ((days > 0) || (hours > 0) ? string.Format("{0:D2}:", hours) : string.Empty) +
-                         string.Format("{0:D2}:", minutes) + string.Format("{0:D2}", seconds);
-
-      return sTimeLeft;
+      return (days > 0 ? string.Format("{0:D2}:", days) : string.Empty) +
+             ((days > 0) || (hours > 0) ? string.Format("{0:D2}:", hours) : string.Empty) +
+             string.Format("{0:D2}:", minutes) + string.Format("{0:D2}", seconds);
     }
 
     /// <summary>

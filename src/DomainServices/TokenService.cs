@@ -101,7 +101,7 @@ namespace SpotyPortal.DomainServices
         using (Stream requestStream = request.GetRequestStream())
           requestStream.Write(data, 0, data.Length);
 
-        using (Stream responseStream = ((HttpWebResponse)request.GetResponse()).GetResponseStream())
+        using (Stream responseStream = request.GetResponse().GetResponseStream())
         {
           DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(SpotifyToken));
           SpotifyToken response = (SpotifyToken)ser.ReadObject(responseStream);
@@ -157,7 +157,7 @@ namespace SpotyPortal.DomainServices
         using (Stream requestStream = request.GetRequestStream())
           requestStream.Write(data, 0, data.Length);
 
-        using (Stream responseStream = ((HttpWebResponse)request.GetResponse()).GetResponseStream())
+        using (Stream responseStream = request.GetResponse().GetResponseStream())
         {
           DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(SpotifyToken));
           SpotifyToken response = (SpotifyToken)ser.ReadObject(responseStream);

@@ -56,8 +56,7 @@ namespace SpotyPortal.WebServices
       // Scopes are joined with an encoded space; the redirect uri is inserted unencoded, so it
       // must not hold characters that break the query.
       string scopesString = string.Join("%20", scopes); //whitespace is %20 in URL
-      string responseType = "code";
-      string url = string.Format("https://accounts.spotify.com/authorize/?client_id={0}&response_type={1}&redirect_uri={2}" + (scopes.Length == 0 ? "" : "&scope=" + scopesString) + "&state=" + state, tokens.ClientId, responseType, redirectUri);
+      string url = string.Format("https://accounts.spotify.com/authorize/?client_id={0}&response_type={1}&redirect_uri={2}" + (scopes.Length == 0 ? "" : "&scope=" + scopesString) + "&state=" + state, tokens.ClientId, AuthorizationTypes.AuthorizationFlow, redirectUri);
       // Mono on Unix cannot open a URL itself; xdg-open is the command it would have used.
       if (Environment.OSVersion.Platform == PlatformID.Unix)
         Process.Start("xdg-open", url);

@@ -134,7 +134,6 @@ namespace SpotyPortal.WebServices
         DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(T));
         ser.WriteObject(memoryStream, data);
         byte[] jsonData = memoryStream.ToArray();
-        var jsonString = Encoding.UTF8.GetString(jsonData);
 
         memoryStream.Close();
 
@@ -148,8 +147,7 @@ namespace SpotyPortal.WebServices
       {
         // Responses are closed unread; errors, including non-success status codes, are written to
         // the console and give false.
-        var httpResponse = (HttpWebResponse)request.GetResponse();
-        httpResponse.Close();
+        request.GetResponse().Close();
         return true;
       }
       catch (Exception ex)
@@ -176,8 +174,7 @@ namespace SpotyPortal.WebServices
 
       try
       {
-        var httpResponse = (HttpWebResponse)request.GetResponse();
-        httpResponse.Close();
+        request.GetResponse().Close();
       }
       catch (Exception ex)
       {

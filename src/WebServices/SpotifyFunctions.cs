@@ -74,7 +74,6 @@ namespace SpotyPortal.WebServices
             {
               Id = item.track.id,
               Name = item.track.name,
-              ImagePath = item.track.album.images.Length > 0 ? item.track.album.images[0].url : string.Empty,
               Duration = (ulong)item.track.duration_ms,
               AlbumTitle = item.track.album.name,
               Year = item.track.album.release_date,
